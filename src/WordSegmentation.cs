@@ -138,6 +138,7 @@ namespace DirectShow
                     {
                         index--;
                         j--;
+                        sarr[j] = tmpArr[index];
                     }
                 }
                 if (sarr[indexFound][0] == 6096 || sarr[indexFound][0] == 6092)

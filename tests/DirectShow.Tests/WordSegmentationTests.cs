@@ -50,6 +50,8 @@ namespace DirectShow.Tests
         [InlineData("ខ្ញុំក់", "ខ្ញុំក់")] // a two-character token ending in U+17CB joins the word before it
         [InlineData("ខ្ញុំក៍", "ខ្ញុំក៍")] // and one ending in U+17CD
         [InlineData("ធម៌សាល", "ធម៌សាល")] // a run ending in ROBAT takes the next word
+        [InlineData("ធម៌សាលា", "ធម៌សាលា")] // and a vowel after it joins that token
+        [InlineData("ធម័សាលា", "ធម័សាលា")] // the same after SAMYOK SANNYA
         public void segmentPhraseJoinsLoneCharactersAndSigns(string phrase, string expected)
         {
             WordSegmentation wordSegmentation = load("ខ្ញុំ", "សាល");
