@@ -112,8 +112,7 @@ namespace DirectShow
 
         public string postprocessSegmentPhrase(string segmentedPhrase)
         {
-            string arraySegmentedPhrase = segmentedPhrase;
-            string[] sarr = arraySegmentedPhrase.Split(' ');
+            string[] sarr = segmentedPhrase.Split(' ');
             int alen = sarr.Length;
             string[] tmpArr = new string[alen];
             int index = 0;
@@ -150,16 +149,15 @@ namespace DirectShow
                         start = end;
                     }
                 }
-                string tmp = string.Join("", sarr, j, indexFound - j + 1);
-                tmpArr[index++] = tmp;
+                tmpArr[index++] = string.Join("", sarr, j, indexFound - j + 1);
             }
 
-            if (existNonWord2Chars(tmpArr, (int)index))
+            if (existNonWord2Chars(tmpArr, index))
             {
-                index = processNonWord2Chars(ref tmpArr, (int)index);
+                index = processNonWord2Chars(ref tmpArr, index);
             }
 
-            return string.Join(" ", tmpArr, 0, (int)index);
+            return string.Join(" ", tmpArr, 0, index);
         }
 
         private int processNonWord2Chars(ref string[] res, int len)
@@ -325,7 +323,7 @@ namespace DirectShow
             char lastCh = ' ';
             foreach (char ch in text)
             {
-                if (ch == ' ' && lastCh == ' ' || ch == (char)8203)//8203 is the zero-width space
+                if (ch == ' ' && lastCh == ' ' || ch == 8203)//8203 is the zero-width space
                     continue;
 
                 if (ch == ' ')
@@ -370,7 +368,7 @@ namespace DirectShow
                     continue;
                 }
 
-                if (isPunctuation(ch) || ch == '\n' || ch == (char)6100)
+                if (isPunctuation(ch) || ch == '\n' || ch == 6100)
                 {
                     count = 0;
                     sb.Append(ch);
