@@ -51,13 +51,13 @@ namespace DirectShow
         }
         private string getWord(string line)
         {
-            int innerIndex = line.IndexOf('\"');
-            if (innerIndex == -1)
+            int firstQuoteIndex = line.IndexOf('\"');
+            if (firstQuoteIndex == -1)
                 return null;
 
-            int lastFoundInnerIndex = line.LastIndexOf('\"');
+            int lastQuoteIndex = line.LastIndexOf('\"');
 
-            return line.Substring(innerIndex + 1, lastFoundInnerIndex - innerIndex - 1);
+            return line.Substring(firstQuoteIndex + 1, lastQuoteIndex - firstQuoteIndex - 1);
         }
 
 
@@ -130,7 +130,7 @@ namespace DirectShow
                 while (end < alen && sarr[end].Length == 1)
                     end++;
                 start = end;
-                int indexFound = end - 1;
+                int last = end - 1;
                 if (6070 <= sarr[j][0] && sarr[j][0] <= 6098)
                 {
                     if (index > 0)
@@ -140,16 +140,16 @@ namespace DirectShow
                         sarr[j] = tmpArr[index];
                     }
                 }
-                if (sarr[indexFound][0] == 6096 || sarr[indexFound][0] == 6092)
+                if (sarr[last][0] == 6096 || sarr[last][0] == 6092)
                 {
-                    if (indexFound < alen - 1)
+                    if (last < alen - 1)
                     {
-                        indexFound++;
+                        last++;
                         end++;
                         start = end;
                     }
                 }
-                tmpArr[index++] = string.Join("", sarr, j, indexFound - j + 1);
+                tmpArr[index++] = string.Join("", sarr, j, last - j + 1);
             }
 
             if (existNonWord2Chars(tmpArr, index))
@@ -241,15 +241,15 @@ namespace DirectShow
             phraseList.phraseList.Add(possiblePhrase);
         }
 
-        private void createPossiblePhraseList(PhraseList phraseList, PhraseList phraseList_2, string firstWord)
+        private void createPossiblePhraseList(PhraseList phraseList, PhraseList nextPhraseList, string firstWord)
         {
-            for (int i = 0; i < phraseList_2.phraseList.Count; i++)
+            for (int i = 0; i < nextPhraseList.phraseList.Count; i++)
             {
                 Phrase possiblePhrase = new Phrase();
                 possiblePhrase.phrase.Add(firstWord);
-                for (int j = 0; j < phraseList_2.phraseList[i].phrase.Count; j++)
+                for (int j = 0; j < nextPhraseList.phraseList[i].phrase.Count; j++)
                 {
-                    possiblePhrase.phrase.Add(phraseList_2.phraseList[i].phrase[j]);
+                    possiblePhrase.phrase.Add(nextPhraseList.phraseList[i].phrase[j]);
                 }
                 phraseList.phraseList.Add(possiblePhrase);
             }
@@ -300,7 +300,7 @@ namespace DirectShow
                 segWord = text.Substring(firstKhmerChar, lastKhmerChar - firstKhmerChar + 1);
                 sb.Append(segmentPhrase(segWord));
 
-                int noneFirstKhmerChar = i;
+                int firstNonKhmerChar = i;
                 while (i < text.Length && !isValidKhmerChar(text[i]))
                 {
                     i++;
@@ -308,8 +308,8 @@ namespace DirectShow
 
                 firstKhmerChar = i;
 
-                int noneLastKhmerChar = i - 1;
-                val = text.Substring(noneFirstKhmerChar, noneLastKhmerChar - noneFirstKhmerChar + 1);
+                int lastNonKhmerChar = i - 1;
+                val = text.Substring(firstNonKhmerChar, lastNonKhmerChar - firstNonKhmerChar + 1);
                 sb.Append(" " + val + " ");
             }
 
